@@ -1,0 +1,130 @@
+using System;
+
+using System.Windows.Forms;
+
+namespace ZViewer
+{
+    public class ZTreeView : TreeView
+    {
+        ZProject _project;
+
+        public ZTreeView(ZProject project)
+        {
+            _project = project;
+
+            // Handlers are attached once here; expansion and collapse are delegated to the node's
+            // Tag when it is an IZTreeNodeMediator.
+            BeforeExpand += this.handleNodeExpanded;
+            AfterCollapse += this.handleNodeCollapsed;
+            AfterSelect += this.handleNodeSelected;
+            MouseDown += this.handleMouseDown;
+        }
+
+        void handleMouseDown(object sender, MouseEventArgs e)
+        {
+            if (e.Button != System.Windows.Forms.MouseButtons.Right)
+                return;
+
+            // A right click selects the node under the cursor first, so the menu acts on what was
+            // clicked rather than the previous selection; clicking empty space clears the
+            // selection and shows no menu.
+            this.SelectedNode = GetNodeAt(e.Location);
+            if (this.SelectedNode == null)
+                return;
+
+            var obj = this.SelectedNode.Tag;
+            if (obj == null)
+                return;
+
+            // The menu is always shown for a tagged node, but only ZFile tags get items, so other
+            // tags show an empty menu.
+            var menu = new ContextMenu();
+
+            if (obj is ZFile)
+            {
+                var fileObj = obj as ZFile;
+                menu.MenuItems.Add(createMenuItem("Scan for display lists", () => {
+                    fileObj.addChild((ZNode)new ZScanForDisplayLists(_project, fileObj));
+                    return null;
+                }));
+                menu.MenuItems.Add(createParseHierarchyMenuItem(fileObj));
+                menu.MenuItems.Add(createParseAnimationMenuItem(fileObj));
+            }
+
+            menu.Show(this, e.Location);
+        }
+
+        MenuItem createMenuItem(string name, Func<object> func)
+        {
+            var item = new MenuItem(name);
+            // The function's return value is ignored; Func<object> only lets callers pass lambdas
+            // that return null.
+            item.Click += (s, e) => { func(); };
+            return item;
+        }
+
+        MenuItem createParseHierarchyMenuItem(ZFile file)
+        {
+            var item = new MenuItem("Actor Hierarchy...");
+            item.Click += (s, e) => {
+                // If the dialog is cancelled, whatever result holds is used as the offset.
+                int relativeOffset = getOffsetFromUser();
+                _project.getContent<ZActorHierarchy>(new ZCursor(_project, file, 153, relativeOffset));
+            };
+            return item;
+        }
+
+        MenuItem createParseAnimationMenuItem(ZFile file)
+        {
+            var item = new MenuItem("Animation...");
+            item.Click += (s, e) => {
+                // Animations need the joint count of a skeleton, so the action stops when no
+                // joints are found in the file.
+                ZActorJoints joints = ZAnimation.findJoints(file);
+                if (joints == null)
+                    return;
+
+                int relativeOffset = getOffsetFromUser();
+                // Segment 6 is mapped onto the file itself before parsing, so segmented pointers
+                // inside the animation resolve within the same file.
+                file.addSegmentMapping(6, file);
+                _project.getContent<ZAnimation, int>(
+                    new ZCursor(_project, file, 153, relativeOffset),
+                    joints.jointCount
+                );
+            };
+            return item;
+        }
+
+        int getOffsetFromUser()
+        {
+            var queryDialog = new SimpleQueryDialog();
+            queryDialog.ShowDialog(this);
+            return queryDialog.result;
+        }
+
+        void handleNodeExpanded(object sender, TreeViewCancelEventArgs e)
+        {
+            var mediator = e.Node.Tag as IZTreeNodeMediator;
+            if (mediator != null)
+            {
+                // Layout is suspended while the mediator adds child nodes, so the tree is not
+                // relaid out once per node.
+                SuspendLayout();
+                mediator.handleNodeExpanded();
+                ResumeLayout();
+            }
+        }
+
+        void handleNodeCollapsed(object sender, TreeViewEventArgs e)
+        {
+            var mediator = e.Node.Tag as IZTreeNodeMediator;
+            if (mediator != null)
+                mediator.handleNodeCollapsed();
+        }
+
+        void handleNodeSelected(object sender, TreeViewEventArgs e)
+        {
+        }
+    }
+}

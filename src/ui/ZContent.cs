@@ -1,0 +1,100 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using Tao.Platform.Windows;
+using Tao.OpenGl;
+
+namespace ZViewer.ui {
+	public class UILabelAttribute : Attribute {
+		public UILabelAttribute(string label) {
+			_label = label;
+		}
+		
+		public string label { get { return _label; } }
+		
+		string _label;
+	}
+	
+	public static class UILabel {
+		/// <summary>
+		/// ICustomLabel takes priority over a UILabel attribute; a null arg throws.
+		/// </summary>
+		public static string getUILabel(this object arg) {
+			if (arg is ICustomLabel) {
+				return (arg as ICustomLabel).getLabel();
+			}
+			else {
+				return getLabelForType(arg.GetType());
+			}
+		}
+		
+		public static string getLabelForType<T>() {
+			return getLabelForType(typeof(T));
+		}
+		
+		public static string getLabelForType(Type type) {
+			// Inherited attributes are ignored, so a subclass falls back to its own type name
+			// unless it has its own UILabel.
+			var attrs = type.GetCustomAttributes(typeof(UILabelAttribute), false);
+			if (attrs.Length == 1) {
+				return (attrs[0] as UILabelAttribute).label;
+			}
+			else {
+				return type.Name;
+			}
+		}
+	}
+}
+namespace ZViewer {
+	[ZViewer.ui.UILabel("map.list")]
+	public class ZMapListOp : ZMapOp, IZDrawable {
+		/// <summary>
+		/// Header is a 4 byte, an entry count, then two zero bytes; the entries follow as an
+		/// indirect list.
+		/// </summary>
+		public ZMapListOp(ZReadContext reader) {
+			reader.expectByte(4);
+			var length = reader.readByte();
+			reader.expectBytes(0, 2);
+			
+			_entries = reader.readIndirectList<Entry>(length);
+			
+			_maps = new ZList<ZMapBase>();
+			foreach (var entry in _entries) {
+				_maps.Add(entry._map);
+			}
+		}
+		
+		public void draw(ZDrawContext context) {
+			foreach (var map in _maps) {
+				map.draw(context);
+			}
+		}
+		
+		public struct Entry : IZContent {
+			public ZMapBase _map;
+			public void parse(ZReadContext reader) {
+				var start = reader.readUInt32();
+				var end = reader.readUInt32();
+				
+				var project = reader.project;
+				// Each entry is a start and end address in the rom, resolved to a file.
+				var file = project.rom.getFile(start, end).forced;
+				
+				// Segment 2 points at the file that holds this list, and segment 3 at the map's
+				// own file; the mappings must exist before the map is parsed.
+				file.addSegmentMapping(2, reader.file);
+				file.addSegmentMapping(3, file);
+				
+				// The map is parsed at offset 0 of its file.
+				_map = project.getContent<ZMap>(new ZCursor(project, file, 153, 0));
+				_map.name = file.name;
+			}
+		}
+		
+		[ZViewer.ui.UIContentList] public IEnumerable<ZMapBase> maps { get { return _maps; } } ZList<ZMapBase> _maps;
+		
+		private ZList<Entry> _entries;
+	}
+}
