@@ -127,5 +127,8 @@ namespace ZViewer
             SmoothShading = 0x200000,
             Clipping = 0x800000,
         }
+
+        private uint _andOptions;
+        private uint _orOptions;
     }
 }

@@ -27,6 +27,8 @@ namespace ZViewer
 		}
 	}
 	
+	public struct Unit {}
+	
 	public struct Tuple
 	{
 		public static Unit create() { return default(Unit); }

@@ -1,0 +1,134 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using ZViewer;
+
+namespace ZViewer.Tests
+{
+    /// <summary>
+    /// Builds a small cartridge image: the tag row that ZModule scans for, the file table three
+    /// rows below it, one name per record at 0xbe80, and the files' bytes after the name table.
+    /// </summary>
+    class RomImage
+    {
+        const int TagRow = 0x20;
+        const int NamesStart = 0xbe80;
+        const int NamesEnd = 0x12310;
+
+        byte[] _data = new byte[0x20000];
+        List<uint[]> _records = new List<uint[]>();
+        List<string> _names = new List<string>();
+        int _nextData = 0x13000;
+
+        /// <summary>
+        /// A file stored as is: its record's fourth word is 0.
+        /// </summary>
+        public RomImage addRaw(string name, byte[] bytes, uint vStart)
+        {
+            int start = place(bytes);
+            return addRecord(name, (uint)start, (uint)(start + bytes.Length), vStart, 0);
+        }
+
+        /// <summary>
+        /// A compressed file: its physical range holds the stream, its virtual range the file.
+        /// </summary>
+        public RomImage addCompressed(string name, byte[] stream, uint vStart, uint vEnd)
+        {
+            int start = place(stream);
+            return addRecord(name, (uint)start, (uint)(start + stream.Length), vStart, vEnd);
+        }
+
+        public RomImage addRecord(string name, uint start, uint end, uint vStart, uint vEnd)
+        {
+            _records.Add(new[] { start, end, vStart, vEnd });
+            if (name != null)
+                _names.Add(name);
+            return this;
+        }
+
+        int place(byte[] bytes)
+        {
+            int start = _nextData;
+            Array.Copy(bytes, 0, _data, start, bytes.Length);
+            _nextData = (start + bytes.Length + 15) & ~15;
+            return start;
+        }
+
+        /// <summary>
+        /// Writes the image to a file and opens it as MainWindow.loadRomFile does.
+        /// </summary>
+        public ZProject open()
+        {
+            var tag = System.Text.Encoding.ASCII.GetBytes("zelda@");
+            Array.Copy(tag, 0, _data, TagRow, tag.Length);
+
+            int offset = TagRow + 3 * 16;
+            foreach (var record in _records.Concat(new[] { new uint[4] }))
+            {
+                foreach (var word in record)
+                {
+                    writeWord(_data, offset, word);
+                    offset += 4;
+                }
+            }
+
+            offset = NamesStart;
+            foreach (var name in _names)
+            {
+                var bytes = System.Text.Encoding.ASCII.GetBytes(name);
+                Array.Copy(bytes, 0, _data, offset, bytes.Length);
+                offset += (bytes.Length + 8) & ~7;
+            }
+            // Data follows the name table in a real image; the last name's padding ends at it.
+            _data[NamesEnd] = 0xff;
+
+            string path = Path.GetTempFileName();
+            File.WriteAllBytes(path, _data);
+            var project = new ZProject();
+            new ZModule(project).parse(new ZPhysicalBuffer(path));
+            File.Delete(path);
+            return project;
+        }
+
+        public static void writeWord(byte[] data, int offset, uint word)
+        {
+            data[offset] = (byte)(word >> 24);
+            data[offset + 1] = (byte)(word >> 16);
+            data[offset + 2] = (byte)(word >> 8);
+            data[offset + 3] = (byte)word;
+        }
+
+        /// <summary>
+        /// Bytes from hex text such as "15 00 00 00"; spaces are ignored.
+        /// </summary>
+        public static byte[] hex(string text)
+        {
+            text = text.Replace(" ", "").Replace("\n", "");
+            var bytes = new byte[text.Length / 2];
+            for (int i = 0; i < bytes.Length; i++)
+                bytes[i] = Convert.ToByte(text.Substring(2 * i, 2), 16);
+            return bytes;
+        }
+
+        public static ZFile file(string name, ZProject project, byte[] bytes)
+        {
+            var file = ZFile.parseFile(project, new ZPhysicalBuffer(bytes, 0, bytes.Length));
+            file.name = name;
+            return file;
+        }
+
+        public static ZFile findFile(ZProject project, string name)
+        {
+            return project.getAll<ZFile>().Single(f => f.name == name);
+        }
+
+        public static byte[] bytesOf(ZFile file)
+        {
+            var bytes = new byte[file.size];
+            for (int i = 0; i < bytes.Length; i++)
+                bytes[i] = file[i];
+            return bytes;
+        }
+    }
+}
