@@ -72,14 +72,14 @@ namespace ZViewer
         }
 
         // Both ranges must be non-empty and non-zero for the file to be treated as compressed. The
-        // decompressed length is then taken from end - start.
+        // decompressed length is then taken from the virtual range, vEnd - vStart.
         if (end > start && vEnd > vStart && 
           start != 0 && end != 0 && vStart != 0 && vEnd != 0)
         {
           ZPhysicalBuffer pFile = buffer.getSubBufferPhys((int)start, (int)end);
-          uint compSize = (uint)(end - start);
+          uint uncompSize = (uint)(vEnd - vStart);
 
-          ZPhysicalBuffer uncompFile = uncompressBuffer(pFile, compSize);
+          ZPhysicalBuffer uncompFile = uncompressBuffer(pFile, uncompSize);
           addEntry(_project, uncompFile, vStart, vEnd);
         }
         else if (end > start)
@@ -108,13 +108,14 @@ namespace ZViewer
     /// <summary>
     /// LZ-style decoder. Each flag byte covers 8 items, read from the high bit down. A set bit
     /// means one literal byte. A clear bit means a 2-byte back-reference: the low 12 bits give
-    /// offset+1 back from the output position, and the high nibble gives the length.
+    /// offset+1 back from the output position, and the high nibble gives the length. Reading
+    /// starts at the input buffer's own start within the image.
     /// </summary>
     private void uncompressBuffer(ZPhysicalBuffer inputBuffer, byte[] output)
     {
       byte[] inData = inputBuffer.getData();
       int outMax = output.Length;
-      int pi = 0;
+      int pi = inputBuffer.getStart();
       int di = 0;
       int bitCount = 0;
       byte flags = 0;
