@@ -39,6 +39,13 @@ namespace ZViewer
             outlineTab.Controls.Add(_outlineView);
             tabs.TabPages.Add(outlineTab);
 
+            _treeView = new ZTreeView(_project);
+            _treeView.Dock = DockStyle.Fill;
+
+            var treeTab = new TabPage("Tree");
+            treeTab.Controls.Add(_treeView);
+            tabs.TabPages.Add(treeTab);
+
             _glControl = new SimpleOpenGlControl();
             _glControl.Dock = DockStyle.Fill;
             openGLTab.Controls.Add(_glControl);
@@ -79,6 +86,7 @@ namespace ZViewer
             var viewerWindow = new ZActorViewer(_uiFactory);
 
             viewerWindow.Show();
+            new ZProjectWindowTemp(_uiFactory, _project).Show();
         }
 
         System.Windows.UIElement createContentLists()
@@ -121,6 +129,7 @@ namespace ZViewer
 
             _romModule = new ZModule(_project);
             _romModule.parse(romFile);
+            _treeView.Nodes.Add(_uiFactory.createTreeNode(_romModule));
         }
 
         /// <summary>
@@ -296,9 +305,10 @@ namespace ZViewer
             checkGL();
 
             checkGL();
-            // The object is drawn with a null context, so drawables must accept null.
+            // One context lives as long as the control, so textures cached in it are reused across
+            // frames.
             if (_selectedDrawable != null)
-                _selectedDrawable.draw(null);
+                _selectedDrawable.draw(_drawContext);
 
             // An animated selection requests the next frame right away, which keeps repainting
             // continuously.
@@ -336,7 +346,9 @@ namespace ZViewer
         ZModule _romModule;
 
         ZOutlineView _outlineView;
+        ZTreeView _treeView;
         SimpleOpenGlControl _glControl;
+        ZDrawContext _drawContext = new ZDrawContext();
         IZDrawable _selectedDrawable;
 
     }

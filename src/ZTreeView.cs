@@ -69,6 +69,8 @@ namespace ZViewer
             item.Click += (s, e) => {
                 // If the dialog is cancelled, whatever result holds is used as the offset.
                 int relativeOffset = getOffsetFromUser();
+                // The joint pointers are segment 6, so the file is mapped as segment 6 first.
+                file.addSegmentMapping(6, file);
                 _project.getContent<ZActorHierarchy>(new ZCursor(_project, file, 153, relativeOffset));
             };
             return item;

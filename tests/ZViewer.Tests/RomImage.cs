@@ -130,5 +130,41 @@ namespace ZViewer.Tests
                 bytes[i] = file[i];
             return bytes;
         }
+
+        /// <summary>
+        /// A scene file: an unknown op, then one map list whose entries are the maps' virtual
+        /// ranges (start, end pairs), then the end op.
+        /// </summary>
+        public static byte[] scene(params uint[] mapRanges)
+        {
+            var bytes = new byte[0x18 + mapRanges.Length * 4];
+            Array.Copy(hex("15 01 00 00 00 00 00 00  04 00 00 00 02 00 00 18  14"), bytes, 17);
+            bytes[9] = (byte)(mapRanges.Length / 2);
+            for (int i = 0; i < mapRanges.Length; i++)
+                writeWord(bytes, 0x18 + i * 4, mapRanges[i]);
+            return bytes;
+        }
+
+        /// <summary>
+        /// A map whose graphics op holds one display list: a 2x2 RGBA16 texture on tile 0 (loaded
+        /// through tile 7, both on tmem slot 5), texturing on, three vertices and one triangle.
+        /// </summary>
+        public static byte[] texturedMap()
+        {
+            return hex(
+                "0a 00 00 00 03 00 00 10  14 00 00 00 00 00 00 00" +
+                "00 01 00 00 03 00 00 20  03 00 00 18 00 00 00 00" +
+                "03 00 00 30 00 00 00 00  00 00 00 00 00 00 00 00" +
+                "fd 10 00 01 03 00 00 c0  f5 10 00 05 07 00 00 00" +
+                "f3 00 00 00 07 00 00 00  f5 10 00 05 00 00 00 00" +
+                "f2 00 00 00 00 00 40 04  d7 00 00 01 ff ff ff ff" +
+                "01 00 30 06 03 00 00 80  05 00 02 04 00 00 00 00" +
+                "df 00 00 00 00 00 00 00  00 00 00 00 00 00 00 00" +
+                "00 00 00 00 00 00 00 00  00 00 00 00 ff 00 00 ff" +
+                "00 0a 00 00 00 00 00 00  00 20 00 00 00 ff 00 ff" +
+                "00 00 00 0a 00 00 00 00  00 00 00 20 00 00 ff ff" +
+                "00 00 00 00 00 00 00 00  00 00 00 00 00 00 00 00" +
+                "f8 01 07 c1 00 3f ff ff");
+        }
     }
 }
