@@ -37,5 +37,10 @@ namespace ZViewer
           "ZViewer failed with exception:\n{0}", exception.Message));
       }
     }
+
+    void handleCodeCruncherClick(object sender, System.Windows.RoutedEventArgs e)
+    {
+      new ZCodeCruncherWindow(((ZProjectUI)DataContext).project);
+    }
   }
 }

@@ -166,5 +166,31 @@ namespace ZViewer.Tests
                 "00 00 00 00 00 00 00 00  00 00 00 00 00 00 00 00" +
                 "f8 01 07 c1 00 3f ff ff");
         }
+
+        /// <summary>
+        /// An overlay: code, one data segment, then the trailer of segment sizes and relocations,
+        /// and last the distance from the file's end back to the trailer.
+        /// </summary>
+        public static byte[] overlay(uint[] code, uint[] data, uint zeroInitializedSize, params uint[] relocations)
+        {
+            var words = new List<uint>(code);
+            words.AddRange(data);
+            int trailer = words.Count;
+            words.AddRange(new uint[] { (uint)code.Length * 4, (uint)data.Length * 4, 0, zeroInitializedSize });
+            words.Add((uint)relocations.Length);
+            words.AddRange(relocations);
+            words.Add((uint)(words.Count + 1 - trailer) * 4);
+
+            var bytes = new byte[words.Count * 4];
+            for (int i = 0; i < words.Count; i++)
+                writeWord(bytes, i * 4, words[i]);
+            return bytes;
+        }
+
+        public static Dictionary<int, string> markers(ZFile file)
+        {
+            return file.spans.Where(s => s.content is ZMarker)
+                .ToDictionary(s => s.start, s => ((ZMarker)s.content).comment);
+        }
     }
 }

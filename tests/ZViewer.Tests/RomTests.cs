@@ -107,45 +107,19 @@ namespace ZViewer.Tests
             Assert.Equal(3, actor.posZ);
         }
 
-        /// <summary>
-        /// An overlay: code, one data segment, then the trailer of segment sizes and relocations,
-        /// and last the distance from the file's end back to the trailer.
-        /// </summary>
-        static byte[] overlay(uint[] code, uint[] data, uint zeroInitializedSize, params uint[] relocations)
-        {
-            var words = new List<uint>(code);
-            words.AddRange(data);
-            int trailer = words.Count;
-            words.AddRange(new uint[] { (uint)code.Length * 4, (uint)data.Length * 4, 0, zeroInitializedSize });
-            words.Add((uint)relocations.Length);
-            words.AddRange(relocations);
-            words.Add((uint)(words.Count + 1 - trailer) * 4);
-
-            var bytes = new byte[words.Count * 4];
-            for (int i = 0; i < words.Count; i++)
-                RomImage.writeWord(bytes, i * 4, words[i]);
-            return bytes;
-        }
-
-        static Dictionary<int, string> markers(ZFile file)
-        {
-            return file.spans.Where(s => s.content is ZMarker)
-                .ToDictionary(s => s.start, s => ((ZMarker)s.content).comment);
-        }
-
         [Fact]
         public void overlaysGetRunningBasesAndRelocationMarkers()
         {
             // Code: a nop, a jal to 0x80800018, then lui/addiu building 0x8080001c; data: a pointer
             // to 0x80800010 at data offset 4.
-            var first = overlay(
+            var first = RomImage.overlay(
                 new uint[] { 0, 0x0c200006, 0x3c018080, 0x2421001c, 0, 0, 0, 0 },
                 new uint[] { 0, 0x80800010, 0, 0 },
                 0x40,
                 0x82000004, 0x44000004, 0x45000008, 0x4600000c);
             uint secondBase = (uint)first.Length + 0x40;
             // Data: a pointer to its own offset 8, and one below its base.
-            var second = overlay(
+            var second = RomImage.overlay(
                 new uint[] { 0, 0, 0, 0 },
                 new uint[] { 0x80800000 + secondBase + 8, 0x80800004 },
                 0,
@@ -172,9 +146,9 @@ namespace ZViewer.Tests
                 { 0x18, "target of relocation at offset 00000004" },
                 { 0x0c, "relocation to 8080001c" },
                 { 0x1c, "target of relocation at offset 0000000c" },
-            }, markers(RomImage.findFile(project, "ovl_first")));
+            }, RomImage.markers(RomImage.findFile(project, "ovl_first")));
 
-            var secondMarkers = markers(RomImage.findFile(project, "ovl_second"));
+            var secondMarkers = RomImage.markers(RomImage.findFile(project, "ovl_second"));
             Assert.Equal("target of relocation at offset 00000010", secondMarkers[8]);
             Assert.Single(secondMarkers.Values, c => c.StartsWith("target"));
         }
