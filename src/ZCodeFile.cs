@@ -130,9 +130,10 @@ namespace ZViewer
                     case 4: relocationBase = (0xFFFFFF & word) << 2; break;
 
                     case 5: throw new Exception("Should never happen!!");
-                    // For example, a pending value of 0x8081 and a word ending 0x2000 give
-                    // 0x80812000.
-                    case 6: relocationBase = (delayedPart << 16) | (0xFFFF & word);
+                    // The low half is signed and added. For example, a pending value of 0x8081
+                    // and a word ending 0x2000 give 0x80812000, and one ending 0x9000 gives
+                    // 0x80809000.
+                    case 6: relocationBase = (delayedPart << 16) + (uint)(short)(0xFFFF & word);
                             delayedPart = 0xFFFFFF;
                             break;
 

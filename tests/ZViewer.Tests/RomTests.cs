@@ -110,13 +110,16 @@ namespace ZViewer.Tests
         [Fact]
         public void overlaysGetRunningBasesAndRelocationMarkers()
         {
-            // Code: a nop, a jal to 0x80800018, then lui/addiu building 0x8080001c; data: a pointer
-            // to 0x80800010 at data offset 4.
+            // Code: a nop, a jal to 0x80800018, then lui/addiu building 0x8080001c, and lui/addiu
+            // building 0x80809000 from a negative low half; data: a pointer to 0x80800010 at data
+            // offset 4, and room up to 0x9000.
+            var data = new uint[0x2400];
+            data[1] = 0x80800010;
             var first = RomImage.overlay(
-                new uint[] { 0, 0x0c200006, 0x3c018080, 0x2421001c, 0, 0, 0, 0 },
-                new uint[] { 0, 0x80800010, 0, 0 },
+                new uint[] { 0, 0x0c200006, 0x3c018080, 0x2421001c, 0x3c018081, 0x24219000, 0, 0 },
+                data,
                 0x40,
-                0x82000004, 0x44000004, 0x45000008, 0x4600000c);
+                0x82000004, 0x44000004, 0x45000008, 0x4600000c, 0x45000010, 0x46000014);
             uint secondBase = (uint)first.Length + 0x40;
             // Data: a pointer to its own offset 8, and one below its base.
             var second = RomImage.overlay(
@@ -127,8 +130,8 @@ namespace ZViewer.Tests
 
             var project = new RomImage()
                 .addRaw("ovl_first", first, 0x1000)
-                .addRaw("not_code", RomImage.hex("01 02 03 04 05 06 07 08 09"), 0x8000)
-                .addRaw("ovl_second", second, 0x10000)
+                .addRaw("not_code", RomImage.hex("01 02 03 04 05 06 07 08 09"), 0x10000)
+                .addRaw("ovl_second", second, 0x18000)
                 .open();
 
             var codeFiles = project.getAll<ZCodeFile>().ToList();
@@ -139,13 +142,15 @@ namespace ZViewer.Tests
             Assert.Equal(new Dictionary<int, string>
             {
                 { 0x20, "First Data Segment" },
-                { 0x30, "Second Data Segment" },
+                { 0x9020, "Second Data Segment" },
                 { 0x24, "relocation to 80800010" },
                 { 0x10, "target of relocation at offset 00000024" },
                 { 0x04, "relocation to 00800018" },
                 { 0x18, "target of relocation at offset 00000004" },
                 { 0x0c, "relocation to 8080001c" },
                 { 0x1c, "target of relocation at offset 0000000c" },
+                { 0x14, "relocation to 80809000" },
+                { 0x9000, "target of relocation at offset 00000014" },
             }, RomImage.markers(RomImage.findFile(project, "ovl_first")));
 
             var secondMarkers = RomImage.markers(RomImage.findFile(project, "ovl_second"));
