@@ -20,9 +20,10 @@ namespace ZViewer
 
             button.Click += delegate(object s, EventArgs e)
                     {
-                        // Non-hex or empty input throws here, and the dialog stays open.
-                        _result = int.Parse(_textBox.Text, System.Globalization.NumberStyles.HexNumber);
-                        Close();
+                        // Non-hex or empty input is rejected, and the dialog stays open.
+                        if (!int.TryParse(_textBox.Text, System.Globalization.NumberStyles.HexNumber, null, out _result))
+                            return;
+                        DialogResult = DialogResult.OK;
                     };
 
             Controls.Add(_textBox);

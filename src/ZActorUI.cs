@@ -130,8 +130,8 @@ namespace ZViewer
 
         void scanHierarchy(uint reference)
         {
-            // Only the low 16 bits are used as a file offset, so the segment number is dropped.
-            int offset = (int)(reference & 0xFFFF);
+            // The low 24 bits are used as a file offset, so the segment number is dropped.
+            int offset = (int)(reference & 0xFFFFFF);
             foreach (var actorFile in actor.hierarchyFiles)
             {
                 actorFile.addSegmentMapping(6, actorFile);
@@ -148,7 +148,7 @@ namespace ZViewer
 
         void scanAnimation(uint reference)
         {
-            int offset = (int)(reference & 0xFFFF);
+            int offset = (int)(reference & 0xFFFFFF);
 
             // The joint count comes from the first hierarchy; animations cannot be parsed without
             // one, and the exception is caught by the scan.

@@ -54,7 +54,7 @@ namespace ZViewer {
 		/// </summary>
 		private IEnumerable<KeyValuePair<string, object>> getPropertyPairs(object content, Type contentType) {
 			foreach (var prop in contentType.GetProperties(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.FlattenHierarchy)) {
-				var attrs = prop.GetCustomAttributes(typeof(ui.UIPropertyAttribute), true);
+				var attrs = Attribute.GetCustomAttributes(prop, typeof(ui.UIPropertyAttribute), true);
 				if (attrs.Length == 0) {
 					continue;
 				}
@@ -98,7 +98,7 @@ namespace ZViewer {
 		private IEnumerable<System.Reflection.PropertyInfo> getPropertiesWithAttribute<A>(Type type) {
 			var attrType = typeof(A);
 			foreach(var prop in type.GetProperties(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.FlattenHierarchy)) {
-				var attrs = prop.GetCustomAttributes(attrType, true);
+				var attrs = Attribute.GetCustomAttributes(prop, attrType, true);
 				if (attrs.Length == 0) {
 					continue;
 				}

@@ -226,11 +226,11 @@ namespace ZViewer
         public ZSetTileSizeOptions[] setTileSizes =
             new ZSetTileSizeOptions[8];
         /// <summary>
-        /// Indexed by the tmem field of a tile descriptor. That field is 5 bits, so only the first
-        /// 32 slots can be reached.
+        /// Indexed by the tmem field of a tile descriptor. That field is 9 bits, so all 512 slots
+        /// can be reached.
         /// </summary>
         public ZSetImageOptions[] tmemImageOptions =
-            new ZSetImageOptions[256];
+            new ZSetImageOptions[512];
         public ZTile[] tiles = new ZTile[8];
         public ZSetImageOptions imageOptions;
         public ZPalette tilePalette;

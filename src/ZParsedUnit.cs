@@ -100,7 +100,7 @@ namespace ZViewer
                 writer.WriteLine("{0:x8}-{1:x8}:", childStart, childEnd);
                 child.dumpShortInfo(writer);
                 writer.WriteLine("");
-                start = childEnd;
+                start = Math.Max(start, childEnd);
             }
 
             dumpRange(writer, start, size);

@@ -21,9 +21,9 @@ namespace ZViewer
 
             _options.format = ((word1 >> 21) & 7);
             _options.size = ((word1 >> 19) & 3);
-            _options.line = ((word1 >> 9) & 0x1f);
-            // This masks 5 bits, so the tmem index stays in the range 0 to 31.
-            _options.tmem = (word1 & 0x1f);
+            _options.line = ((word1 >> 9) & 0x1ff);
+            // This masks 9 bits, so the tmem index stays in the range 0 to 511.
+            _options.tmem = (word1 & 0x1ff);
 
             _options.sOptions.shift = (word2 >> 0) & 0xf;
             _options.sOptions.mask = (word2 >> 4) & 0xf;

@@ -48,7 +48,7 @@ namespace ZViewer
             // name.
             foreach (var propInfo in _itemType.GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.FlattenHierarchy))
             {
-                var atts = propInfo.GetCustomAttributes(typeof(UIPropertyAttribute), true);
+                var atts = Attribute.GetCustomAttributes(propInfo, typeof(UIPropertyAttribute), true);
                 if (atts.Length == 0)
                     continue;
                 
@@ -189,7 +189,7 @@ namespace ZViewer
  
         void handleDrop(object sender, DragEventArgs e)
         {
-            if (_mutableItems == null)
+            if (_mutableItems == null || !_allowEdits)
                 return;
 
             // Formats are tried in order and the first value that can be taken stops the search.

@@ -38,7 +38,7 @@ namespace ZViewer
 
             foreach (var prop in arg.GetType().GetProperties())
             {
-                var atts = prop.GetCustomAttributes(typeof(ZViewer.ui.UIChildContentAttribute), true);
+                var atts = System.Attribute.GetCustomAttributes(prop, typeof(ZViewer.ui.UIChildContentAttribute), true);
 
                 // Only properties with exactly one UIChildContentAttribute get a child group.
                 if (atts.Length == 1)

@@ -67,11 +67,13 @@ namespace ZViewer
         {
             var item = new MenuItem("Actor Hierarchy...");
             item.Click += (s, e) => {
-                // If the dialog is cancelled, whatever result holds is used as the offset.
-                int relativeOffset = getOffsetFromUser();
+                // If the dialog is cancelled, nothing is parsed.
+                int? relativeOffset = getOffsetFromUser();
+                if (relativeOffset == null)
+                    return;
                 // The joint pointers are segment 6, so the file is mapped as segment 6 first.
                 file.addSegmentMapping(6, file);
-                _project.getContent<ZActorHierarchy>(new ZCursor(_project, file, 153, relativeOffset));
+                _project.getContent<ZActorHierarchy>(new ZCursor(_project, file, 153, (int)relativeOffset));
             };
             return item;
         }
@@ -86,23 +88,31 @@ namespace ZViewer
                 if (joints == null)
                     return;
 
-                int relativeOffset = getOffsetFromUser();
+                int? relativeOffset = getOffsetFromUser();
+                if (relativeOffset == null)
+                    return;
                 // Segment 6 is mapped onto the file itself before parsing, so segmented pointers
                 // inside the animation resolve within the same file.
                 file.addSegmentMapping(6, file);
                 _project.getContent<ZAnimation, int>(
-                    new ZCursor(_project, file, 153, relativeOffset),
+                    new ZCursor(_project, file, 153, (int)relativeOffset),
                     joints.jointCount
                 );
             };
             return item;
         }
 
-        int getOffsetFromUser()
+        /// <summary>
+        /// Returns null when the dialog is cancelled.
+        /// </summary>
+        int? getOffsetFromUser()
         {
-            var queryDialog = new SimpleQueryDialog();
-            queryDialog.ShowDialog(this);
-            return queryDialog.result;
+            using (var queryDialog = new SimpleQueryDialog())
+            {
+                if (queryDialog.ShowDialog(this) != DialogResult.OK)
+                    return null;
+                return queryDialog.result;
+            }
         }
 
         void handleNodeExpanded(object sender, TreeViewCancelEventArgs e)

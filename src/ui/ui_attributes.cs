@@ -72,7 +72,7 @@ namespace ZViewer.ui
         public static IEnumerable<A> getAttributes<A>(this PropertyInfo prop)
             where A : Attribute
         {
-            foreach (object attr in prop.GetCustomAttributes(typeof(A), true))
+            foreach (object attr in Attribute.GetCustomAttributes(prop, typeof(A), true))
             {
                 yield return (A)attr;
             }

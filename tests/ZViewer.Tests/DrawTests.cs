@@ -1,5 +1,7 @@
+using System;
 using System.Linq;
 using System.Reflection;
+using System.Windows.Forms;
 using Xunit;
 using ZViewer;
 
@@ -91,6 +93,13 @@ namespace ZViewer.Tests
             Assert.Equal((1.0f / 32.0f) / 2, state.textureScaleS);
             Assert.Equal((1.0f / 32.0f) / 2, state.textureScaleT);
             Assert.Equal(16, rgba(project.getAll<ZImage>().Single()).Length);
+
+            // A tile in the upper half of tmem, where palettes go, binds its own slot.
+            var palette = RomImage.file("palette", project, RomImage.hex(
+                "fd 10 00 00 06 00 00 00  f5 10 01 00 07 00 00 00  f3 00 00 00 07 00 00 00  df 00 00 00 00 00 00 00"));
+            foreach (var op in displayList(project, palette, 0).ops)
+                op.draw(state);
+            Assert.Same(palette, state.tmemImageOptions[0x100].dataCursor.file);
         }
 
         [Fact]
@@ -160,6 +169,37 @@ namespace ZViewer.Tests
             Assert.Same(file, file.findSegment(6));
         }
 
+        /// <summary>
+        /// Clicks one of the tree's file menu items and answers each offset dialog that it shows
+        /// with the next text, pressing OK; a null answer closes the dialog instead.
+        /// </summary>
+        static void clickFileMenuItem(ZTreeView tree, string itemMethod, ZFile file, params string[] answers)
+        {
+            var item = (MenuItem)typeof(ZTreeView).GetMethod(itemMethod, BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(tree, new object[] { file });
+            int answered = 0;
+            var timer = new Timer { Interval = 20 };
+            timer.Tick += (s, e) => {
+                var dialog = Application.OpenForms.OfType<SimpleQueryDialog>().SingleOrDefault();
+                if (dialog == null || answered == answers.Length)
+                    return;
+                string answer = answers[answered++];
+                if (answer == null)
+                {
+                    dialog.Close();
+                    return;
+                }
+                dialog.Controls.OfType<TextBox>().Single().Text = answer;
+                // A click that throws closes the dialog, so the count of answers fails, not a hang.
+                try { dialog.Controls.OfType<Button>().Single().PerformClick(); }
+                catch (FormatException) { dialog.Close(); }
+            };
+            timer.Start();
+            item.PerformClick();
+            timer.Dispose();
+            Assert.Equal(answers.Length, answered);
+        }
+
         [Fact]
         public void hierarchyThenAnimationAtOffsets()
         {
@@ -175,13 +215,20 @@ namespace ZViewer.Tests
                 "00 00 40 00 00 00 00 64  00 c8 70 00 90 00 00 00" +
                 "00 02 00 00 00 00 00 05  00 01 00 00 00 00 00 00  00 00 00 00 00 00 00 00"));
 
-            // As the tree's Actor Hierarchy... and Animation... items do.
-            file.addSegmentMapping(6, file);
-            var hierarchy = project.getContent<ZActorHierarchy>(new ZCursor(project, file, 153, 0));
+            // Through the tree's Actor Hierarchy... and Animation... items: a cancelled offset
+            // dialog parses nothing, and text that is not hex keeps the dialog open.
+            var tree = new ZTreeView(project);
+            clickFileMenuItem(tree, "createParseHierarchyMenuItem", file, (string)null);
+            Assert.Empty(project.getAll<ZActorHierarchy>());
+            clickFileMenuItem(tree, "createParseHierarchyMenuItem", file, "zz", "0");
+            var hierarchy = project.getAll<ZActorHierarchy>().Single();
             var joints = ZAnimation.findJoints(file);
             Assert.Same(hierarchy.joints, joints);
             Assert.Equal(new[] { 0, 10 }, joints.joints.Select(j => j.x));
-            var animation = project.getContent<ZAnimation, int>(new ZCursor(project, file, 153, 0x30), joints.jointCount);
+            clickFileMenuItem(tree, "createParseAnimationMenuItem", file, (string)null);
+            Assert.Empty(project.getAll<ZAnimation>());
+            clickFileMenuItem(tree, "createParseAnimationMenuItem", file, "30");
+            var animation = project.getAll<ZAnimation>().Single();
 
             Assert.Equal(2, animation.lastFrame);
             // Track 0 is keyframed 0, 100, 200; frame 2.5 blends 200 with frame 0, and frame 4

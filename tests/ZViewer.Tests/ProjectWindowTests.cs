@@ -1,4 +1,7 @@
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
 using Xunit;
 using ZViewer;
 
@@ -34,6 +37,29 @@ namespace ZViewer.Tests
             // A map's graphics are parsed when it is first drawn.
             Assert.Null(RomImage.findFile(project, "map_one").findSpanOfType<ZMapGraphicsOp.Graphics>());
             Assert.NotNull(RomImage.findFile(project, "map_two").findSpanOfType<ZMapGraphicsOp.Graphics>());
+        }
+
+        [Fact]
+        public void actorScanParsesAHierarchyPast64KB()
+        {
+            // At 0x10000 of the actor's file: a hierarchy of one joint at x = 5.
+            var bytes = new byte[0x10018];
+            RomImage.hex("06 01 00 08 01 00 00 00  06 01 00 0c 00 05 00 00  00 00 ff ff 00 00 00 00").CopyTo(bytes, 0x10000);
+            var project = new ZProject();
+            var file = RomImage.file("actor", project, bytes);
+            var actor = new ZCompositeActor();
+            ((ICollection<ZFile>)actor.hierarchyFiles).Add(file);
+
+            // ZActorUI's commands need WPF, so its scan runs on a model made without its constructor.
+            var flags = BindingFlags.NonPublic | BindingFlags.Instance;
+            var actorUI = FormatterServices.GetUninitializedObject(typeof(ZActorUI));
+            typeof(ZActorUI).GetField("_project", flags).SetValue(actorUI, project);
+            typeof(ZActorUI).GetField("_actor", flags).SetValue(actorUI, actor);
+            typeof(ZActorUI).GetMethod("scanHierarchy", flags).Invoke(actorUI, new object[] { 0x06010000u });
+
+            var hierarchy = actor.hierarchies.Single();
+            Assert.Equal("actor@0x00010000", hierarchy.name);
+            Assert.Equal(5, hierarchy.joints.joints.Single().x);
         }
 
         [Fact]
