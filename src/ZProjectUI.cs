@@ -92,11 +92,12 @@ namespace ZViewer
 		public void openListViewItem(object listViewItem)
 		{
 			object item = (listViewItem as ListViewItem).Content;
-			// Nothing in the shown code adds to _openItems, so this check never skips.
+			// An item that already has a view gets no second one.
 			if(_openItems.ContainsKey(item))
 				return;
 
 			var value = ZContentViewHelpers.createViewUI(_factory, _project, item);
+			_openItems[item] = value;
 		}
 		
 		public void newActor(object sender)

@@ -7,6 +7,7 @@ namespace ZViewer
     public class ZTreeView : TreeView
     {
         ZProject _project;
+        ContextMenu _menu;
 
         public ZTreeView(ZProject project)
         {
@@ -37,8 +38,11 @@ namespace ZViewer
                 return;
 
             // The menu is always shown for a tagged node, but only ZFile tags get items, so other
-            // tags show an empty menu.
-            var menu = new ContextMenu();
+            // tags show an empty menu. The last menu is disposed when the next one is made, after
+            // its clicks have run.
+            if (_menu != null)
+                _menu.Dispose();
+            var menu = _menu = new ContextMenu();
 
             if (obj is ZFile)
             {
