@@ -91,10 +91,10 @@ namespace ZViewer
 
         System.Windows.UIElement createContentLists()
         {
-            var canvas = new System.Windows.Controls.StackPanel();
-            canvas.Children.Add(this.createContentList<ZFile>());
-            canvas.Children.Add(this.createContentList<ZScene>());
-            return new System.Windows.Controls.ScrollViewer { Content = canvas };
+            var panel = new System.Windows.Controls.StackPanel();
+            panel.Children.Add(this.createContentList<ZFile>());
+            panel.Children.Add(this.createContentList<ZScene>());
+            return new System.Windows.Controls.ScrollViewer { Content = panel };
         }
 
         System.Windows.UIElement createContentList<T>() where T : class

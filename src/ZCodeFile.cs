@@ -92,8 +92,8 @@ namespace ZViewer
             uint segmentsOffset = reader.readUInt32();
             // For example, with fileSize 0x1000 and a stored value of 0x40, the trailer begins at
             // 0xFC0.
-            int size = fileSize - (int)segmentsOffset;
-            var segmentsCursor = reader.sameFileOffset(size);
+            int segmentsStart = fileSize - (int)segmentsOffset;
+            var segmentsCursor = reader.sameFileOffset(segmentsStart);
             _segments = reader.project.getContent<Segments>(segmentsCursor);
 
             uint delayedPart = UInt32.MaxValue;
@@ -101,8 +101,8 @@ namespace ZViewer
             foreach (var relocation in _segments.relocations)
             {
                 int relocationOffset = relocation.offset;
-                int relocationKind68 = relocation.kind & 0xF0;
-                switch (relocationKind68)
+                int relocationSegment = relocation.kind & 0xF0;
+                switch (relocationSegment)
                 {
                     case 0x40: relocationOffset += _segments.codeSegmentOffset; break;
                     case 0x80: relocationOffset += _segments.firstDataSegmentOffset; break;

@@ -90,12 +90,12 @@ namespace ZViewer
 
             // Bits per texel for size shift n are 4 << n, so shift 0, 1, 2 and 3 give 4, 8, 16 and
             // 32 bits.
-            int wordsPerLine = (4 << sizeShift);
+            int bitsPerTexel = (4 << sizeShift);
 
-            int chunkWidth = width * wordsPerLine;
+            int bitsPerRow = width * bitsPerTexel;
             // Row pitch in bytes rounded up. For example, width 15 at 4 bits gives 60 bits and a
             // pitch of 8 bytes.
-            int chunkByteSize = (chunkWidth + 7) / 8;
+            int rowPitch = (bitsPerRow + 7) / 8;
 
             int dataStart = 0;
 
@@ -108,7 +108,7 @@ namespace ZViewer
                     sizeShift = sizeShift,
                     width = width,
                     height = height,
-                    pitch = chunkByteSize,
+                    pitch = rowPitch,
                     palette = (format == ZImageFormat.CI) ?
                         tilePalette : null,
                 });

@@ -61,11 +61,11 @@ namespace ZViewer
 
         public void dump(TreeNode root)
         {
-            TreeNode root2 = new TreeNode("draw.triangles");
-            root.Nodes.Add(root2);
+            TreeNode node = new TreeNode("draw.triangles");
+            root.Nodes.Add(node);
             foreach (ZTriangle tri in _triangles)
             {
-                tri.dump(root2);
+                tri.dump(node);
             }
         }
 

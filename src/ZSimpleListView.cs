@@ -92,9 +92,9 @@ namespace ZViewer
             // second one.
             _possibleDrag = false;
 
-            var dropInfo = System.Windows.DragDropEffects.Copy | System.Windows.DragDropEffects.Move;
+            var allowedEffects = System.Windows.DragDropEffects.Copy | System.Windows.DragDropEffects.Move;
 
-            System.Windows.DragDrop.DoDragDrop(this, _mouseDownSelection, dropInfo);
+            System.Windows.DragDrop.DoDragDrop(this, _mouseDownSelection, allowedEffects);
         }
 
         void handlePreviewLeftMouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
@@ -150,22 +150,22 @@ namespace ZViewer
         {
             var originalPos = e.GetPosition(this);
 
-            var htr = System.Windows.Media.VisualTreeHelper.HitTest(this, originalPos);
-            if (htr == null)
+            var hitResult = System.Windows.Media.VisualTreeHelper.HitTest(this, originalPos);
+            if (hitResult == null)
                 return false;
 
-            var fe = htr.VisualHit;
-            while (fe != null)
+            var visualHit = hitResult.VisualHit;
+            while (visualHit != null)
             {
-                if (fe is System.Windows.Controls.Primitives.ScrollBar)
+                if (visualHit is System.Windows.Controls.Primitives.ScrollBar)
                     return true;
 
                 // Non-visual elements have no visual parent, so the walk switches to the logical
                 // tree for them.
-                if (fe is System.Windows.Media.Visual)
-                    fe = System.Windows.Media.VisualTreeHelper.GetParent(fe);
+                if (visualHit is System.Windows.Media.Visual)
+                    visualHit = System.Windows.Media.VisualTreeHelper.GetParent(visualHit);
                 else
-                    fe = System.Windows.LogicalTreeHelper.GetParent(fe);
+                    visualHit = System.Windows.LogicalTreeHelper.GetParent(visualHit);
             }
             return false;
         }
