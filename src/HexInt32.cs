@@ -5,7 +5,7 @@ namespace ZViewer
         uint _value;
 
         public HexInt32(int value) { _value = (uint)value; }
-        public HexInt32(uint value) { _value = (uint)value; }
+        public HexInt32(uint value) { _value = value; }
 
         public uint value { get { return _value; } }
 

@@ -69,11 +69,11 @@ namespace ZViewer
 			Gl.glColor4f(0, 0, 0, 1);
 			Gl.glBegin(Gl.GL_LINES);
 			Gl.glVertex3f(0, 0, 0);
-			Gl.glVertex3f((float)joint.x, (float)joint.y, (float)joint.z);
+			Gl.glVertex3f(joint.x, joint.y, joint.z);
 			Gl.glEnd();
 			
 			Gl.glPushMatrix();
-			Gl.glTranslatef((float)joint.x, (float)joint.y, (float)joint.z);
+			Gl.glTranslatef(joint.x, joint.y, joint.z);
 			// Rotations are applied as Z, then Y, then X, so vertices are turned about X first.
 			Gl.glRotatef(getTrackRot(track + 2, frame), 0, 0, 1);
 			Gl.glRotatef(getTrackRot(track + 1, frame), 0, 1, 0);
@@ -133,8 +133,8 @@ namespace ZViewer
 
 			// Values are signed 16-bit angles where 0x8000 is 180 degrees. For example, 0x4000
 			// gives 90.
-			float val0 = pnt0 * 180.0f / (float)0x8000;
-			float val1 = pnt1 * 180.0f / (float)0x8000;
+			float val0 = pnt0 * 180.0f / 0x8000;
+			float val1 = pnt1 * 180.0f / 0x8000;
 			// Takes the shorter way round the circle. Going from 170 to -170 blends through 180,
 			// not through 0.
 			if(val1 > val0 + 180)
@@ -154,8 +154,8 @@ namespace ZViewer
 			int pnt0 = track[frame0];
 			int pnt1 = track[frame1];
 
-			float val0 = (float)pnt0;
-			float val1 = (float)pnt1;
+			float val0 = pnt0;
+			float val1 = pnt1;
 			
 			return val0 * (1-alpha) + val1 * (alpha);
  		}

@@ -31,7 +31,7 @@ namespace ZViewer
     {
       get
       {
-        return (uint)((_inst >> 6) & 0x1f);
+        return (_inst >> 6) & 0x1f;
       }
     }
 
@@ -39,7 +39,7 @@ namespace ZViewer
     {
       get
       {
-        return (uint)((_inst >> 11) & 0x1f);
+        return (_inst >> 11) & 0x1f;
       }
     }
 
@@ -47,7 +47,7 @@ namespace ZViewer
     {
       get
       {
-        return (uint)((_inst >> 16) & 0x1f);
+        return (_inst >> 16) & 0x1f;
       }
     }
 
@@ -55,7 +55,7 @@ namespace ZViewer
     {
       get
       {
-        return (uint)((_inst >> 21) & 0x1f);
+        return (_inst >> 21) & 0x1f;
       }
     }
 
@@ -63,7 +63,7 @@ namespace ZViewer
     {
       get
       {
-        return (uint)((_inst >> 0) & 0xffff);
+        return (_inst >> 0) & 0xffff;
       }
     }
 
@@ -73,7 +73,7 @@ namespace ZViewer
       {
         // This is the 26-bit target shifted to a byte address. The upper 4 bits of the PC are not
         // merged in, so the result is region-relative.
-        return (uint)((_inst & 0x03ffffff) << 2);
+        return (_inst & 0x03ffffff) << 2;
       }
     }
 
@@ -250,7 +250,7 @@ namespace ZViewer
         case ZOpcode.j:
         case ZOpcode.jal:
         {
-          uint jumpAddress = (uint)((instruction & 0x03ffffff) << 2);
+          uint jumpAddress = (instruction & 0x03ffffff) << 2;
           writer.WriteLine("{0} 0x{1:x8}", opcode, jumpAddress);
           return true;
         }

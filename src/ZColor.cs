@@ -199,7 +199,7 @@ namespace ZViewer
       while (width > 0)
       {
         byte pixels = reader.readByte();
-        int i1 = (int)((pixels >> 4) & 0xf);
+        int i1 = (pixels >> 4) & 0xf;
         ZColorRGBA pixel = _palette[i1];
         outData[index++] = pixel.r;
         outData[index++] = pixel.g;
@@ -212,7 +212,7 @@ namespace ZViewer
           return;
         }
 
-        i1 = (int)(pixels & 0xf);
+        i1 = pixels & 0xf;
         pixel = _palette[i1];
         outData[index++] = pixel.r;
         outData[index++] = pixel.g;
@@ -238,7 +238,7 @@ namespace ZViewer
       while (width > 0)
       {
         byte input = reader.readByte();
-        ZColorRGBA pixel = _palette[(int)input];
+        ZColorRGBA pixel = _palette[input];
 
         outData[index++] = pixel.r;
         outData[index++] = pixel.g;

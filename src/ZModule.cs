@@ -77,7 +77,7 @@ namespace ZViewer
           start != 0 && end != 0 && vStart != 0 && vEnd != 0)
         {
           ZPhysicalBuffer pFile = buffer.getSubBufferPhys((int)start, (int)end);
-          uint uncompSize = (uint)(vEnd - vStart);
+          uint uncompSize = vEnd - vStart;
 
           ZPhysicalBuffer uncompFile = uncompressBuffer(pFile, uncompSize);
           addEntry(_project, uncompFile, vStart, vEnd);
@@ -88,10 +88,10 @@ namespace ZViewer
           if (vEnd == 0)
           {
             ZPhysicalBuffer subBuffer = buffer.getSubBufferPhys((int)start, (int)end);
-            uint size = (uint)(end - start);
+            uint size = end - start;
             // Raw entries are given a virtual end of vStart plus the physical length, so lookups
             // by virtual range still match.
-            addEntry(_project, subBuffer, vStart, (uint)(vStart + size));
+            addEntry(_project, subBuffer, vStart, vStart + size);
           }
         }
       }

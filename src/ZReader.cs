@@ -77,7 +77,7 @@ namespace ZViewer
             uint middle = this.readByte();
             uint bottom = this.readByte();
             // Big-endian 24 bits, e.g. 0x01 0x02 0x03 give 0x010203.
-            return (uint)((top << 16) | (middle << 8) | (bottom));
+            return (top << 16) | (middle << 8) | (bottom);
         }
 
         public uint readUInt32()

@@ -48,7 +48,7 @@ namespace ZViewer
             {
                 var fileObj = obj as ZFile;
                 menu.MenuItems.Add(createMenuItem("Scan for display lists", () => {
-                    fileObj.addChild((ZNode)new ZScanForDisplayLists(_project, fileObj));
+                    fileObj.addChild(new ZScanForDisplayLists(_project, fileObj));
                     return null;
                 }));
                 menu.MenuItems.Add(createParseHierarchyMenuItem(fileObj));
