@@ -35,8 +35,7 @@ namespace ZViewer
         ZContentViewUI IZContentViewFactory.createViewUI(ZViewer.ui.UIFactory factory, ZProject project, object content)
         {
             var uiModel = new ZSceneUI(factory, (ZScene)content);
-            var view = new ZSceneContentView(uiModel);
-            return view;
+            return new ZSceneContentView(uiModel);
         }
     }
 }

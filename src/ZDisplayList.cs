@@ -60,16 +60,14 @@ namespace ZViewer
 					
 					case 0xDE:
 					{
-						var callOp = new ZCallOp(reader);
-						addChild(callOp);
+						addChild(new ZCallOp(reader));
 						break;
 					}
 					
 					case 0xDF:
 					{
 						reader.expectBytes(0, 7);
-						var op = new ZEndOp();
-						addChild(op);
+						addChild(new ZEndOp());
 						// The end op is added before returning, so every parsed list ends with a
 						// ZEndOp.
 						return;

@@ -97,10 +97,7 @@ namespace ZViewer
             // pitch of 8 bytes.
             int rowPitch = (bitsPerRow + 7) / 8;
 
-            int dataStart = 0;
-
-
-            ZCursor dataCursor = imageOptions.dataCursor.offsetTo(dataStart);
+            ZCursor dataCursor = imageOptions.dataCursor;
             ZImage image = dataCursor.project.getContent<ZImage,
                 ZImage.Desc>(dataCursor, new ZImage.Desc
                 {

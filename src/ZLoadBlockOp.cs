@@ -17,9 +17,9 @@ namespace ZViewer
 
         public ZLoadBlockOp(ZReadContext reader)
         {
-            uint word1 = reader.readUInt24();
+            reader.readUInt24();
             _tileIdx = reader.readByte();
-            uint word2 = reader.readUInt24();
+            reader.readUInt24();
         }
 
         #endregion

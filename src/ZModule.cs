@@ -170,7 +170,6 @@ namespace ZViewer
 
     private void addEntry(ZProject project, ZBuffer buffer, uint start, uint end)
     {
-      ZSegments segments = new ZSegments(this);
       FileEntry entry = new FileEntry();
       // Parsing is deferred until the file is first forced.
       entry.file = Lazy.lazy<ZFile>(() => ZFile.parseFile(project, buffer));
@@ -283,12 +282,10 @@ namespace ZViewer
     {
       ZReader reader = buffer.getReader();
 
-      int num = 0;
       foreach (FileEntry entry in _fileEntries)
       {
         string name = parseNameEntry(reader);
         entry.file.forced.name = name;
-        ++num;
       }
     }
 

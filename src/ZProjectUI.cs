@@ -103,7 +103,7 @@ namespace ZViewer
 		public void newActor(object sender)
 		{
 			var actor = _project.create<ZCompositeActor>();
-			var actorView = ZContentViewHelpers.createViewUI(_factory, _project, actor);
+			ZContentViewHelpers.createViewUI(_factory, _project, actor);
 		}
 		
 		public ZProject project { get { return _project; } }
