@@ -38,8 +38,8 @@ namespace ZViewer
             Gl.glLoadIdentity();
             // Pitch is applied before yaw so that pitching tilts around the camera's own
             // horizontal axis rather than the world's.
-            Gl.glRotatef(_rotationY * 180 / 3.1415927f, 1, 0, 0);
-            Gl.glRotatef(_rotationX * 180 / 3.1415927f, 0, 1, 0);
+            Gl.glRotatef(_rotationY * 180 / (float)Math.PI, 1, 0, 0);
+            Gl.glRotatef(_rotationX * 180 / (float)Math.PI, 0, 1, 0);
             // Translation comes last, so position is expressed in world space after the view
             // rotation.
             Gl.glTranslatef(_translateX, _translateY, _translateZ);

@@ -43,7 +43,7 @@ namespace ZViewer
         public void checkGL()
         {
             int err = Gl.glGetError();
-            if (err != 0)
+            if (err != Gl.GL_NO_ERROR)
             {
                 throw new Exception("GL Error!!!");
             }
