@@ -42,7 +42,7 @@ namespace ZViewer {
 				file.addSegmentMapping(3, file);
 				
 				// The map is parsed at offset 0 of its file.
-				_map = project.getContent<ZMap>(new ZCursor(project, file, 153, 0));
+				_map = project.getContent<ZMap>(new ZCursor(project, file, 0x99, 0));
 				_map.name = file.name;
 			}
 		}

@@ -77,7 +77,7 @@ namespace ZViewer
                     return;
                 // The joint pointers are segment 6, so the file is mapped as segment 6 first.
                 file.addSegmentMapping(6, file);
-                _project.getContent<ZActorHierarchy>(new ZCursor(_project, file, 153, (int)relativeOffset));
+                _project.getContent<ZActorHierarchy>(new ZCursor(_project, file, 0x99, (int)relativeOffset));
             };
             return item;
         }
@@ -99,7 +99,7 @@ namespace ZViewer
                 // inside the animation resolve within the same file.
                 file.addSegmentMapping(6, file);
                 _project.getContent<ZAnimation, int>(
-                    new ZCursor(_project, file, 153, (int)relativeOffset),
+                    new ZCursor(_project, file, 0x99, (int)relativeOffset),
                     joints.jointCount
                 );
             };
