@@ -267,7 +267,7 @@ namespace ZViewer
 
             // animate the selected object
             if (_selectedDrawable is ZViewer.IZAnimated)
-               ((ZViewer.IZAnimated)_selectedDrawable).animate(dt);
+                ((ZViewer.IZAnimated)_selectedDrawable).animate(dt);
 
             int w = _glControl.Width;
             int h = _glControl.Height;
@@ -299,7 +299,7 @@ namespace ZViewer
             checkGL();
 
             Gl.glColor4f(1, 1, 1, 1);
-                Gl.glDisable(Gl.GL_CULL_FACE);
+            Gl.glDisable(Gl.GL_CULL_FACE);
             checkGL();
             Gl.glEnable(Gl.GL_DEPTH_TEST);
             checkGL();
@@ -334,9 +334,9 @@ namespace ZViewer
         float _rotationX;
         float _rotationY;
 
-       float _translateX;
-       float _translateY;
-       float _translateZ;
+        float _translateX;
+        float _translateY;
+        float _translateZ;
 
         DateTime _startTime = DateTime.Now;
         float _lastTime;

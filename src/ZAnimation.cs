@@ -158,7 +158,7 @@ namespace ZViewer
 			float val1 = pnt1;
 			
 			return val0 * (1-alpha) + val1 * (alpha);
- 		}
+		}
 		
 		public class Tracks : IZContent<ZAnimation>
 		{

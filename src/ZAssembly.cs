@@ -153,7 +153,7 @@ namespace ZViewer
       
       switch (opcode)
       {
-          case ZOpcode.addi:
+        case ZOpcode.addi:
         case ZOpcode.addiu:
         case ZOpcode.slti:
         case ZOpcode.sltiu:

@@ -309,7 +309,7 @@ namespace ZViewer
         Tao.OpenGl.Gl.GL_TEXTURE_MIN_FILTER, Tao.OpenGl.Gl.GL_LINEAR_MIPMAP_LINEAR);
       Tao.OpenGl.Gl.glTexParameteri(Tao.OpenGl.Gl.GL_TEXTURE_2D, 
         Tao.OpenGl.Gl.GL_TEXTURE_MAG_FILTER, Tao.OpenGl.Gl.GL_LINEAR);
-     }
+    }
 
     /// <summary>
     /// Pitch is the source byte stride per row. After each row the reader skips whatever part of

@@ -111,11 +111,11 @@ public abstract class ZOutlineContentFactory : UIComponent
 
 public abstract class ZOutlineContentFactory<T> : ZOutlineContentFactory
 {
-     public abstract ZOutlineContent createContent(T arg);
-     /// <summary>
-     /// The cast throws if the factory is given an object that is not a T.
-     /// </summary>
-     public override ZOutlineContent createContentBase(object arg) { return createContent((T)arg); }
+    public abstract ZOutlineContent createContent(T arg);
+    /// <summary>
+    /// The cast throws if the factory is given an object that is not a T.
+    /// </summary>
+    public override ZOutlineContent createContentBase(object arg) { return createContent((T)arg); }
 }
 
 //------------------------------------------------------------------------------

@@ -41,8 +41,8 @@ namespace ZViewer
 		private Dictionary<Type, object> _dataLists = new Dictionary<Type, object>();
 		private Dictionary<Pair<Type, Type>, object> _caches = new Dictionary<Pair<Type, Type>, object>();
 		private Dictionary<ZSimpleContentKey, object> _contentMap = new Dictionary<ZSimpleContentKey, object>();
-	    private ZModule _rom;
-	    public ZModule rom { get { return _rom; } set { _rom = value; } }
+		private ZModule _rom;
+		public ZModule rom { get { return _rom; } set { _rom = value; } }
 		
 		public T create<T>()
 			where T : new()

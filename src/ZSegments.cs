@@ -124,7 +124,7 @@ namespace ZViewer
         int _end;
 
         public ZPhysicalBuffer(string fileName)
-	    {
+        {
             using (var stream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
             {
                 // Files are read whole; the int cast limits them to 2 GB.
