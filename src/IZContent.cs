@@ -21,7 +21,7 @@ namespace ZViewer
     /// </summary>
     public interface IZContentViewFactory
     {
-        ZViewer.ZContentViewUI createViewUI(ZViewer.ui.UIFactory factory, ZProject project, object content);
+        ZContentViewUI createViewUI(ZViewer.ui.UIFactory factory, ZProject project, object content);
     }
 
     /// <summary>

@@ -229,7 +229,7 @@ namespace ZViewer
 
             _outlineView.content = content;
 
-            var drawable = content as ZViewer.IZDrawable;
+            var drawable = content as IZDrawable;
             if (drawable != null)
             {
                 _selectedDrawable = drawable;
@@ -266,8 +266,8 @@ namespace ZViewer
             _lastTime = time;
 
             // animate the selected object
-            if (_selectedDrawable is ZViewer.IZAnimated)
-                ((ZViewer.IZAnimated)_selectedDrawable).animate(dt);
+            if (_selectedDrawable is IZAnimated)
+                ((IZAnimated)_selectedDrawable).animate(dt);
 
             int w = _glControl.Width;
             int h = _glControl.Height;
@@ -312,7 +312,7 @@ namespace ZViewer
 
             // An animated selection requests the next frame right away, which keeps repainting
             // continuously.
-            if (_selectedDrawable is ZViewer.IZAnimated)
+            if (_selectedDrawable is IZAnimated)
                 _glControl.Invalidate();
 
             checkGL();

@@ -8,7 +8,7 @@ namespace ZViewer
     /// Draw wrapper for one scene: every map from the scene's map-list ops becomes a toggleable
     /// node, and nodes forward their enable changes back here as invalidations.
     /// </summary>
-    public class ZSceneUI : ZViewer.IZDrawable, IZInvalidation
+    public class ZSceneUI : IZDrawable, IZInvalidation
     {
         public ZSceneUI(ui.UIFactory factory, ZScene scene)
         {
