@@ -217,7 +217,7 @@ namespace ZViewer
             selectedAnimation.draw(context, selectedHierarchy, _selectedFrame);
         }
 
-        #region IInvalidation Members
+        #region IZInvalidation Members
 
         public void invalidate()
         {

@@ -52,7 +52,7 @@ namespace ZViewer
 
         protected override string createLabel()
         {
-            return string.Format("draw.triangles");
+            return "draw.triangles";
         }
 
         #endregion

@@ -25,7 +25,7 @@ namespace ZViewer
 
         public void dump(TreeNode root)
         {
-            root.Nodes.Add(string.Format("end"));
+            root.Nodes.Add("end");
         }
 
         #endregion
