@@ -54,7 +54,7 @@ namespace ZViewer
                 // Code starts at file offset 0 and spans codeSegmentSize bytes.
                 _code = reader.project.getContent<ZAssembly, int>(reader.sameFileOffset(0), _codeSegmentSize);
 
-                var file = reader.@file;
+                var file = reader.file;
                 int dataOffset = _codeSegmentSize;
                 ZMarker.create(reader.project, file, dataOffset, "First Data Segment");
                 dataOffset += _firstDataSegmentSize;
@@ -111,7 +111,7 @@ namespace ZViewer
                     default: throw new Exception("unexpected!");
                 }
 
-                uint word = new ZReadContext(null, reader.@file, relocationOffset).readUInt32();
+                uint word = new ZReadContext(null, reader.file, relocationOffset).readUInt32();
                 uint relocationBase = 0;
 
                 // Kind 5 carries the upper half of an address and is combined with the next kind-6
@@ -140,7 +140,7 @@ namespace ZViewer
                     default: throw new Exception("unexpected");
                 }
 
-                ZMarker.create(reader.project, reader.@file, relocationOffset, string.Format("relocation to {0:x8}", relocationBase));
+                ZMarker.create(reader.project, reader.file, relocationOffset, string.Format("relocation to {0:x8}", relocationBase));
 
                 // After clearing the top bit, 0x80812000 becomes 0x812000, minus 0x800000 gives
                 // 0x12000, and the base offset is then subtracted as well.
@@ -153,7 +153,7 @@ namespace ZViewer
                 // check.
                 if (relocationBase <= fileSize)
                 {
-                    ZMarker.create(reader.project, reader.@file, (int)relocationBase,
+                    ZMarker.create(reader.project, reader.file, (int)relocationBase,
                         string.Format("target of relocation at offset {0:x8}", relocationOffset));
                 }
             }
